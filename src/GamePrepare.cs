@@ -86,7 +86,7 @@ public class GamePrepare : MonoBehaviour
             yield return versionWebRequest.SendWebRequest();
             if (versionWebRequest.isNetworkError || versionWebRequest.isHttpError)
             {
-                OnUpdateFailed(UpdateFaildType.url_error);
+                OnUpdateFailed(UpdateFaildType.versionfile_error, versionUrl);
                 yield break;
             }
             else

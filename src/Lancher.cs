@@ -257,8 +257,7 @@ public class Lancher : MonoBehaviour
                 break;
         }
 
-        var goReTryPanel = GameObject.Find("LancherCanvas/mUIWindowRoot/HotUpdatePanel");
-        var reTryPanel = goReTryPanel.transform;
+        var reTryPanel = GameObject.Find("LancherCanvas").transform.Find("mUIWindowRoot/HotUpdatePanel");
         reTryPanel.gameObject.SetActive(true);
         reTryPanel.Find("bg/Text").GetComponent<Text>().text = strContent;
         reTryPanel.Find("bg/Confirm/Text").GetComponent<Text>().text = "重试";
@@ -279,8 +278,7 @@ public class Lancher : MonoBehaviour
 
     private void OnForceUpdate(string url, string text)
     {
-        var goForceUpdatePanel = GameObject.Find("LancherCanvas/mUIWindowRoot/ForceUpdatePanel");
-        var forceUpdatePanel = goForceUpdatePanel.transform;
+        var forceUpdatePanel = GameObject.Find("LancherCanvas").transform.Find("mUIWindowRoot/ForceUpdatePanel");
         forceUpdatePanel.gameObject.SetActive(true);
         forceUpdatePanel.Find("bg/Scroll View/Viewport/Content").GetComponent<Text>().text = text;
         forceUpdatePanel.Find("bg/Quit").GetComponent<UIButtonExtension>().onClick.AddListener(Application.Quit);

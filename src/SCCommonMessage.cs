@@ -50,6 +50,6 @@ public class SCCommonMessage : IExtensible
     {
         return new StringBuilder().Append("code:").Append(code.ToString()).Append("\n")
             .Append("msg:").Append(!string.IsNullOrEmpty(msg) ? msg : string.Empty).Append("\n")
-            .Append("data").Append(!string.IsNullOrEmpty(data) ? data : string.Empty).ToString();
+            .Append("data:").Append(!string.IsNullOrEmpty(data) ? data : string.Empty).ToString();
     }
 }

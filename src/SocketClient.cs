@@ -81,10 +81,7 @@ public class SocketClient
             while (mAllPackages.Count > 0)
             {
                 tcpMsg = mAllPackages.Dequeue();
-            }
 
-            if (tcpMsg != null)
-            {
                 if (disPatcherAction != null)
                     disPatcherAction(tcpMsg);
                 else

@@ -80,8 +80,9 @@ namespace Client
 			var t = typeof(T);
 			var typeName = t.ToString();
 			// ToString gives the full type name, e.g. Client.NativePlugin.SystemDialog becomes
-			// Client.NativePlugin.SystemDialogWindows. It is looked up only in T's assembly.
-			typeName = typeName + "Windows";
+			// Client.NativePlugin.SystemDialogWindows, or SystemDialogOSX on macOS. It is looked
+			// up only in T's assembly.
+			typeName = typeName + Tools.GetPlatformDefines();
 	
 			if(string.IsNullOrEmpty(typeName) == false)
 			{

@@ -17,9 +17,14 @@ namespace Client.NativePlugin
             {
                 if (native == null)
                 {
-                    // A 4-byte pointer means a 32-bit process, which gets the direct library
-                    // wrapper; any other size starts the helper-process backend.
-                    if (IntPtr.Size == 4)
+                    // macOS calls the IM library directly. On Windows a 4-byte pointer means a
+                    // 32-bit process, which gets the direct library wrapper; any other size
+                    // starts the helper-process backend.
+                    if (Tools.GetPlatformDefines() == "OSX")
+                    {
+                        native = new IMSDKOSX();
+                    }
+                    else if (IntPtr.Size == 4)
                     {
                         native = new IMSDKWin32();
                     }
@@ -37,7 +42,7 @@ namespace Client.NativePlugin
             imsdk.SetMessageCallback(action);
         }
 
-        public void SendMessage(string convId, string jsonParam,TIMConvType convType = TIMConvType.kTIMConv_Group)
+        public void SendMessage(string convId, string jsonParam,TIMConvType convType = TIMConvType.TIM_GROUP)
         {
             imsdk.SendMessage(convId, convType, jsonParam);
         }

@@ -96,9 +96,8 @@ namespace Client.NativePlugin
                 IntPtr ptr = new IntPtr(lParam);
                 CWPSTRUCT _msg = (CWPSTRUCT)Marshal.PtrToStructure(ptr, typeof(CWPSTRUCT));
                 IntPtr targethwnd = _msg.hwnd;
-                int msg_Handle = (int)targethwnd;
                 // 74 is the value of WM_COPYDATA as defined in IMWin64Sender.
-                if (msg_Handle == 74)
+                if (_msg.message == 74)
                 {
                     COPYDATASTRUCT recvdata = (COPYDATASTRUCT)Marshal.PtrToStructure((IntPtr)_msg.lparam, typeof(COPYDATASTRUCT));
                         if (mRecvAction != null)

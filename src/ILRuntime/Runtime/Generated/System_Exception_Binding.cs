@@ -9,7 +9,7 @@ namespace ILRuntime.Runtime.Generated
     /// Routes script calls to Exception.Message straight to native code, so the interpreter skips
     /// reflection for this getter.
     /// </summary>
-    class System_Exception_Binding
+    unsafe class System_Exception_Binding
     {
         public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
         {

@@ -9,7 +9,7 @@ namespace ILRuntime.Runtime.Generated
     /// Binds Invoke on a parameterless Func that returns a script object, so script code can call
     /// such delegates directly.
     /// </summary>
-    class System_Func_1_ILTypeInstance_Binding
+    unsafe class System_Func_1_ILTypeInstance_Binding
     {
         public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
         {

@@ -8,7 +8,7 @@ namespace ILRuntime.Runtime.Generated
     /// <summary>
     /// Binds Invoke on a predicate over a script object, returning a bool to script code.
     /// </summary>
-    class System_Func_2_ILTypeInstance_Boolean_Binding
+    unsafe class System_Func_2_ILTypeInstance_Boolean_Binding
     {
         public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
         {

@@ -7,7 +7,7 @@ namespace ILRuntime.Runtime.Generated
     /// <summary>
     /// Lets script code trigger a full garbage collection through a direct native call.
     /// </summary>
-    class System_GC_Binding
+    unsafe class System_GC_Binding
     {
         public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
         {

@@ -8,7 +8,7 @@ namespace ILRuntime.Runtime.Generated
     /// <summary>
     /// Binds IDisposable.Dispose so script code can release native resources through the interface.
     /// </summary>
-    class System_IDisposable_Binding
+    unsafe class System_IDisposable_Binding
     {
         public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
         {

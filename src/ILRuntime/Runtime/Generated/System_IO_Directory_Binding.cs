@@ -10,7 +10,7 @@ namespace ILRuntime.Runtime.Generated
     /// Exposes Directory.Exists and CreateDirectory to script code, each taking a single path
     /// string.
     /// </summary>
-    class System_IO_Directory_Binding
+    unsafe class System_IO_Directory_Binding
     {
         public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
         {

@@ -1,0 +1,12 @@
+#!/bin/sh
+# Starts the local CDN (a static file server on stubs/cdn, at the address the shipped GameConfig
+# names) and the start example; pass --embedded for the embedded-client mode.
+cd "$(dirname "$0")/.." || exit 1
+dotnet build example/Start.csproj -v q -nologo || exit 1
+python3 -m http.server 8765 --bind 127.0.0.1 --directory stubs/cdn >/dev/null 2>&1 &
+server=$!
+sleep 1
+MONO_IOMAP=all dotnet run --no-build --project example/Start.csproj -- "$@"
+status=$?
+kill $server
+exit $status
