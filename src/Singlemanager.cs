@@ -100,6 +100,7 @@ public class SingleManager
             mClientVersion = new ClientVersion();
         }
         Loom.Initialize();
+        ClientApp.Singleton.enabled = true; // drives the timers and the socket every frame
     }
 
     public NativeWebView GetNativeWebView()

@@ -208,10 +208,6 @@ public class SocketClient
             mConnected = 0;
             LogUtils.LogException(e);
         }
-        finally
-        {
-            asyncresult.AsyncWaitHandle.Close();
-        }
     }
 
     private void SendThread()
