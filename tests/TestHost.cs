@@ -38,7 +38,11 @@ public abstract class EngineTest : IDisposable
     public virtual void Dispose()
     {
         Application.logMessageReceived -= Record;
-        LogUtils.Clear();
+        // Each LogUtils.Init adds a file writer and Clear removes one: drop every one left.
+        for (int i = 0; i < 8; i++)
+        {
+            LogUtils.Clear();
+        }
         EngineHost.Reset();
     }
 

@@ -82,6 +82,7 @@ namespace UnityEngine
                 QueueDestroy(go);
             }
             DestroyPending();
+            DrawnLabels.Clear();
             OpenedURLs.Clear();
             QuitRequested = false;
         }
