@@ -6,7 +6,7 @@ dotnet build example/Start.csproj -v q -nologo || exit 1
 python3 -m http.server 8765 --bind 127.0.0.1 --directory stubs/cdn >/dev/null 2>&1 &
 server=$!
 sleep 1
-MONO_IOMAP=all dotnet run --no-build --project example/Start.csproj -- "$@"
+dotnet run --no-build --project example/Start.csproj -- "$@"
 status=$?
 kill $server
 exit $status

@@ -81,7 +81,8 @@ int aiengine_stop(struct aiengine *engine)
     size_t size = strlen(engine->param) + 128;
     char *result = malloc(size);
     int n = snprintf(result, size, "{\"recordId\":\"%s\",\"params\":%s,\"audioBytes\":%ld}", engine->id, engine->param, engine->fed);
-    engine->callback(engine->usrdata, engine->id, 1, result, n);
+    /* As a C string: the size counts the terminating zero. */
+    engine->callback(engine->usrdata, engine->id, 1, result, n + 1);
     free(result);
     return 0;
 }
