@@ -18,31 +18,29 @@ public class NativePluginTests : EngineTest
 {
     private readonly int mMainThread = Thread.CurrentThread.ManagedThreadId;
 
-    // Answers the next WinForms dialog that opens, on its own thread: picks the path that choose
-    // gives, or cancels for null.
+    // Answers the next WinForms dialog from a timer of the dialog's own message loop: picks the
+    // path that choose gives, or cancels for null. The folders the dialogs show hold no images,
+    // because Mono's file view deadlocks when it closes while making thumbnails.
     private static void Answer(Func<CommonDialog, string> choose)
     {
-        new Thread(() =>
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (sender, e) =>
         {
-            for (int i = 0; i < 400; i++, Thread.Sleep(50))
+            Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible);
+            if (form == null)
             {
-                Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault();
-                if (form != null && form.IsHandleCreated)
-                {
-                    form.BeginInvoke((Action)(() =>
-                    {
-                        var dialog = (CommonDialog)Field(form, "owner");
-                        string path = choose(dialog);
-                        if (path != null && dialog is FileDialog)
-                        {
-                            ((ComboBox)Field(dialog, "fileNameComboBox")).Text = path;
-                        }
-                        ((System.Windows.Forms.Button)Field(dialog, path == null ? "cancelButton" : dialog is FileDialog ? "openSaveButton" : "okButton")).PerformClick();
-                    }));
-                    return;
-                }
+                return;
             }
-        }) { IsBackground = true }.Start();
+            timer.Dispose();
+            var dialog = (CommonDialog)Field(form, "owner");
+            string path = choose(dialog);
+            if (path != null && dialog is FileDialog)
+            {
+                ((ComboBox)Field(dialog, "fileNameComboBox")).Text = path;
+            }
+            ((System.Windows.Forms.Button)Field(dialog, path == null ? "cancelButton" : dialog is FileDialog ? "openSaveButton" : "okButton")).PerformClick();
+        };
+        timer.Start();
     }
 
     private static object Field(object target, string name)
@@ -83,9 +81,9 @@ public class NativePluginTests : EngineTest
     public void FileBrowserShowsTheDialogsWithTheFilter_CancelGivesAnEmptyResult()
     {
         string dir = Path.Combine(DataRoot, "pick");
-        string file = Path.Combine(dir, "a.png");
+        string file = Path.Combine(dir, "a.raw");
         Directory.CreateDirectory(dir);
-        File.WriteAllText(file, "png");
+        File.WriteAllText(file, "image");
         string filter = null;
         Answer(d => { filter = ((FileDialog)d).Filter; return file; });
         Assert.Equal(new[] { file }, StandaloneFileBrowser.OpenFilePanel("Open", dir, new[] { new ExtensionFilter("Images", "png", "jpg") }, false));
@@ -109,9 +107,9 @@ public class NativePluginTests : EngineTest
     [Fact]
     public void MediaLibraryPicksThroughTheDialog_UploadsWithKeyAndToken()
     {
-        string file = Path.Combine(DataRoot, "photo.jpg");
+        string file = Path.Combine(DataRoot, "photo.raw");
         Directory.CreateDirectory(DataRoot);
-        File.WriteAllText(file, "jpg");
+        File.WriteAllText(file, "image");
         var picks = new List<string>();
         MediaLibrary media = NativePlugins.mediaLibrary;
         Answer(d => file);

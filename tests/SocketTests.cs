@@ -131,6 +131,7 @@ public class SocketTests : EngineTest
         bool refused = false;
         Assert.False(SocketClient.Singleton.Connect("127.0.0.1", LoopbackHttp.FreePort(), () => Assert.Fail("connected"), () => refused = true, m => { }));
         Assert.True(Frames(() => refused));
+        SocketClient.Singleton.Close();
 
         int connects = 0;
         Assert.True(SocketClient.Singleton.Connect("127.0.0.1", Port, () => connects++, () => { }, m => { }));
