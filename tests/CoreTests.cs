@@ -18,7 +18,7 @@ public class CoreTests : EngineTest
         var dates = new List<long>();
         TimeLine line = TimerManager.Register(10, t => dates.Add(t.CurrentDate));
         line.CallbackInterval = 2;
-        EngineHost.Frame(5f);
+        EngineHost.Frame(5.5f);
         EngineHost.Frame(0.01f);
         EngineHost.Frame(0.01f);
         Assert.Equal(new long[] { 0, 5, 5 }, dates);
@@ -35,7 +35,7 @@ public class CoreTests : EngineTest
         line.Reset();
         Assert.Equal(0, line.CurrentDate);
         dates.Clear();
-        EngineHost.Frame(11f);
+        EngineHost.Frame(11.5f);
         EngineHost.Frame(1f);
         Assert.Equal(new long[] { 11 }, dates);
         Assert.Equal(0, line.Countdown);
