@@ -257,7 +257,8 @@ public class Lancher : MonoBehaviour
                 break;
         }
 
-        var reTryPanel = GameObject.Find("LancherCanvas").transform.Find("mUIWindowRoot/HotUpdatePanel");
+        var goReTryPanel = GameObject.Find("LancherCanvas").transform.Find("mUIWindowRoot/HotUpdatePanel").gameObject;
+        var reTryPanel = goReTryPanel.transform;
         reTryPanel.gameObject.SetActive(true);
         reTryPanel.Find("bg/Text").GetComponent<Text>().text = strContent;
         reTryPanel.Find("bg/Confirm/Text").GetComponent<Text>().text = "重试";
@@ -278,7 +279,8 @@ public class Lancher : MonoBehaviour
 
     private void OnForceUpdate(string url, string text)
     {
-        var forceUpdatePanel = GameObject.Find("LancherCanvas").transform.Find("mUIWindowRoot/ForceUpdatePanel");
+        var goForceUpdatePanel = GameObject.Find("LancherCanvas").transform.Find("mUIWindowRoot/ForceUpdatePanel").gameObject;
+        var forceUpdatePanel = goForceUpdatePanel.transform;
         forceUpdatePanel.gameObject.SetActive(true);
         forceUpdatePanel.Find("bg/Scroll View/Viewport/Content").GetComponent<Text>().text = text;
         forceUpdatePanel.Find("bg/Quit").GetComponent<UIButtonExtension>().onClick.AddListener(Application.Quit);

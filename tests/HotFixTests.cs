@@ -73,11 +73,11 @@ public class HotFixTests : EngineTest
         bare.hotFixClassName = "Scripts.Bare";
         go.SetActive(true);
         EngineHost.Frame();
-        EngineHost.Frame();
         UnityEngine.Object.Destroy(go);
         EngineHost.Frame();
 
-        Assert.Equal(new[] { "script Instantiate host", "script Awake host", "script Start", "script Update", "script Update", "script Update", "script OnDestory" },
+        Assert.Equal(new[] { "script Instantiate host", "script Awake host", "script Start", "script FixedUpdate", "script Update", "script LateUpdate",
+            "script FixedUpdate", "script Update", "script LateUpdate", "script OnDestory" },
             Logs.Select(l => l.Value).Where(v => v.StartsWith("script")).ToArray());
         Assert.Equal("hosted by host", hosted.HotFix.ToString());
         Assert.Equal("Scripts.Bare", bare.HotFix.ToString());

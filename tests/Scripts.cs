@@ -19,6 +19,8 @@ namespace Scripts
         public override void Awake() { Debug.Log("script Awake " + mHost.name); }
         public override void Start() { Debug.Log("script Start"); }
         public override void Update() { Debug.Log("script Update"); }
+        public override void LateUpdate() { Debug.Log("script LateUpdate"); }
+        public override void FixedUpdate() { Debug.Log("script FixedUpdate"); }
         public override void OnDestory() { Debug.Log("script OnDestory"); }
         public override string ToString() { return "hosted by " + mHost.name; }
     }

@@ -103,7 +103,7 @@ namespace BestHTTP
             get { return StatusCode >= 200 && StatusCode < 300 || StatusCode == 304; }
         }
 
-        public byte[] Data { get; internal set; }
+        internal byte[] Data { get; set; }
 
         public string DataAsText
         {
@@ -146,14 +146,12 @@ namespace BestHTTP
         private readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
         private readonly List<Tuple<string, byte[], string>> mBinaryData = new List<Tuple<string, byte[], string>>();
         private readonly OnRequestFinishedDelegate mCallback;
+        private readonly HTTPMethods mMethodType;
+        private readonly bool mIsKeepAlive;
         private HttpWebRequest mWebRequest;
         private long mRangeStart = -1;
         private readonly object mLock = new object();
         private bool mFinished;
-
-        public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, true, false, null)
-        {
-        }
 
         public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, true, false, callback)
         {
@@ -162,19 +160,16 @@ namespace BestHTTP
         public HTTPRequest(Uri uri, HTTPMethods methodType, bool isKeepAlive, bool disableCache, OnRequestFinishedDelegate callback)
         {
             Uri = uri;
-            MethodType = methodType;
-            IsKeepAlive = isKeepAlive;
+            mMethodType = methodType;
+            mIsKeepAlive = isKeepAlive;
             mCallback = callback;
         }
 
         public Uri Uri { get; private set; }
-        public HTTPMethods MethodType { get; private set; }
-        public bool IsKeepAlive { get; private set; }
         public HTTPRequestStates State { get; private set; }
         public Exception Exception { get; private set; }
         public bool UseStreaming { get; set; }
         public int StreamFragmentSize { get; set; } = 4096;
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
         public OnDownloadProgressDelegate OnProgress { get; set; }
 
         public void AddField(string fieldName, string value)
@@ -230,9 +225,9 @@ namespace BestHTTP
                     State = HTTPRequestStates.Processing;
                     mWebRequest = (HttpWebRequest)WebRequest.Create(Uri);
                 }
-                mWebRequest.Method = MethodType.ToString().ToUpperInvariant();
-                mWebRequest.KeepAlive = IsKeepAlive;
-                mWebRequest.Timeout = (int)Timeout.TotalMilliseconds;
+                mWebRequest.Method = mMethodType.ToString().ToUpperInvariant();
+                mWebRequest.KeepAlive = mIsKeepAlive;
+                mWebRequest.Timeout = 60000;
                 mWebRequest.Proxy = HTTPManager.Proxy == null ? null : new WebProxy(HTTPManager.Proxy.Address);
                 if (mRangeStart >= 0)
                 {
@@ -284,7 +279,7 @@ namespace BestHTTP
         {
             if (mFields.Count == 0 && mBinaryData.Count == 0)
             {
-                if (MethodType != HTTPMethods.Get && MethodType != HTTPMethods.Head)
+                if (mMethodType != HTTPMethods.Get && mMethodType != HTTPMethods.Head)
                 {
                     mWebRequest.ContentLength = 0;
                 }

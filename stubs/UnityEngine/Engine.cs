@@ -209,8 +209,6 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        public static event Action quitting;
-
         // Settings of the stand-in, which the host may change (the player sets them in Unity).
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", "AIStudent");
 
@@ -224,7 +222,6 @@ namespace UnityEngine
         public static void Quit()
         {
             EngineHost.Quit();
-            quitting?.Invoke();
         }
 
         public static void OpenURL(string url)

@@ -66,10 +66,6 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         private bool m_Active = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -221,16 +217,6 @@ namespace UnityEngine
         {
             get { return m_Parent; }
             set { SetParent(value); }
-        }
-
-        public int childCount
-        {
-            get { return m_Children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return m_Children[index];
         }
 
         public void SetParent(Transform newParent)

@@ -116,7 +116,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public string url { get; private set; }
 
@@ -124,7 +124,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
 
         public long responseCode { get; private set; }
-        public string error { get; private set; }
         public bool isNetworkError { get; private set; }
 
         public bool isHttpError
@@ -167,10 +166,9 @@ namespace UnityEngine.Networking
                 Read(response);
                 response.Dispose();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isNetworkError = true;
-                error = e.Message;
             }
         }
 
@@ -180,10 +178,6 @@ namespace UnityEngine.Networking
             var body = new MemoryStream();
             response.GetResponseStream().CopyTo(body);
             downloadHandler.data = body.ToArray();
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

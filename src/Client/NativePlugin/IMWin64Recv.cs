@@ -96,8 +96,9 @@ namespace Client.NativePlugin
                 IntPtr ptr = new IntPtr(lParam);
                 CWPSTRUCT _msg = (CWPSTRUCT)Marshal.PtrToStructure(ptr, typeof(CWPSTRUCT));
                 IntPtr targethwnd = _msg.hwnd;
+                int msg_Handle = (int)_msg.message;
                 // 74 is the value of WM_COPYDATA as defined in IMWin64Sender.
-                if (_msg.message == 74)
+                if (msg_Handle == 74)
                 {
                     COPYDATASTRUCT recvdata = (COPYDATASTRUCT)Marshal.PtrToStructure((IntPtr)_msg.lparam, typeof(COPYDATASTRUCT));
                         if (mRecvAction != null)
