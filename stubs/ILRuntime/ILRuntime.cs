@@ -119,7 +119,7 @@ namespace ILRuntime.Runtime.Enviorment
         public object Invoke(IMethod m, object instance, params object[] p)
         {
             p = p ?? new object[0];
-            var method = (MethodBase)(m as ILMethod)?.Definition ?? ((CLRMethod)m).MethodBase;
+            MethodBase method = ((ReflectedMethod)m).MethodBase;
             MethodBase key = method is MethodInfo info && info.IsGenericMethod ? info.GetGenericMethodDefinition() : method;
             if (m is CLRMethod clr && mRedirections.TryGetValue(key, out CLRRedirectionDelegate redirection))
             {
@@ -361,30 +361,10 @@ namespace ILRuntime.CLR.Method
         int ParameterCount { get; }
     }
 
-    // A method declared by a script type.
-    public class ILMethod : IMethod
+    // A method as reflection gives it; its name and parameters are read from it.
+    public abstract class ReflectedMethod : IMethod
     {
-        internal ILMethod(MethodInfo definition)
-        {
-            Definition = definition;
-        }
-
-        internal MethodInfo Definition { get; private set; }
-
-        public string Name
-        {
-            get { return Definition.Name; }
-        }
-
-        public int ParameterCount
-        {
-            get { return Definition.GetParameters().Length; }
-        }
-    }
-
-    public class CLRMethod : IMethod
-    {
-        public CLRMethod(MethodBase method)
+        protected ReflectedMethod(MethodBase method)
         {
             MethodBase = method;
         }
@@ -399,6 +379,21 @@ namespace ILRuntime.CLR.Method
         public int ParameterCount
         {
             get { return MethodBase.GetParameters().Length; }
+        }
+    }
+
+    // A method declared by a script type.
+    public class ILMethod : ReflectedMethod
+    {
+        internal ILMethod(MethodInfo definition) : base(definition)
+        {
+        }
+    }
+
+    public class CLRMethod : ReflectedMethod
+    {
+        public CLRMethod(MethodBase method) : base(method)
+        {
         }
 
         public Type[] GenericArguments

@@ -4,34 +4,29 @@ using System.Windows.Forms;
 
 namespace Ookii.Dialogs
 {
-    public class VistaOpenFileDialog : System.IDisposable
+    public abstract class VistaFileDialog<T> : System.IDisposable where T : FileDialog, new()
     {
-        private readonly OpenFileDialog mDialog = new OpenFileDialog();
+        protected readonly T mDialog = new T();
 
         public string Title { get { return mDialog.Title; } set { mDialog.Title = value; } }
         public string Filter { get { return mDialog.Filter; } set { mDialog.Filter = value; } }
         public int FilterIndex { get { return mDialog.FilterIndex; } set { mDialog.FilterIndex = value; } }
-        public bool Multiselect { get { return mDialog.Multiselect; } set { mDialog.Multiselect = value; } }
         public string FileName { get { return mDialog.FileName; } set { mDialog.FileName = value; } }
-        public string[] FileNames { get { return mDialog.FileNames; } }
 
         public DialogResult ShowDialog() { return mDialog.ShowDialog(); }
         public void Dispose() { mDialog.Dispose(); }
     }
 
-    public class VistaSaveFileDialog : System.IDisposable
+    public class VistaOpenFileDialog : VistaFileDialog<OpenFileDialog>
     {
-        private readonly SaveFileDialog mDialog = new SaveFileDialog();
+        public bool Multiselect { get { return mDialog.Multiselect; } set { mDialog.Multiselect = value; } }
+        public string[] FileNames { get { return mDialog.FileNames; } }
+    }
 
-        public string Title { get { return mDialog.Title; } set { mDialog.Title = value; } }
-        public string Filter { get { return mDialog.Filter; } set { mDialog.Filter = value; } }
-        public int FilterIndex { get { return mDialog.FilterIndex; } set { mDialog.FilterIndex = value; } }
-        public string FileName { get { return mDialog.FileName; } set { mDialog.FileName = value; } }
+    public class VistaSaveFileDialog : VistaFileDialog<SaveFileDialog>
+    {
         public string DefaultExt { get { return mDialog.DefaultExt; } set { mDialog.DefaultExt = value; } }
         public bool AddExtension { get { return mDialog.AddExtension; } set { mDialog.AddExtension = value; } }
-
-        public DialogResult ShowDialog() { return mDialog.ShowDialog(); }
-        public void Dispose() { mDialog.Dispose(); }
     }
 
     public class VistaFolderBrowserDialog : System.IDisposable

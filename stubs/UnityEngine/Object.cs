@@ -342,10 +342,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var coroutine = new Coroutine { routine = routine };
-            m_Coroutines.Add(coroutine);
-            Step(coroutine);
-            return coroutine;
+            return StartCoroutine(routine, null);
         }
 
         public Coroutine StartCoroutine(string methodName)
@@ -356,7 +353,12 @@ namespace UnityEngine
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            var coroutine = new Coroutine { routine = (IEnumerator)method.Invoke(this, null), methodName = methodName };
+            return StartCoroutine((IEnumerator)method.Invoke(this, null), methodName);
+        }
+
+        private Coroutine StartCoroutine(IEnumerator routine, string methodName)
+        {
+            var coroutine = new Coroutine { routine = routine, methodName = methodName };
             m_Coroutines.Add(coroutine);
             Step(coroutine);
             return coroutine;
