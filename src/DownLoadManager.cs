@@ -151,7 +151,7 @@ public class DownLoadManager
 				}
 			}
 
-			if (mDownLoading.ContainsKey(url))
+			if (resp == null || !resp.IsSuccess || resp.IsStreamingFinished)
 			{
 				mDownLoading.Remove(url);
 			}

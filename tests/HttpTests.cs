@@ -132,9 +132,10 @@ public class HttpTests : EngineTest
     }
 
     [Fact]
-    public void ResumeAsksForTheRestWhenTheMd5Matches_ElseStartsOver_AbortStopsADownload()
+    public void ResumeAsksForTheRestWhenTheMd5Matches_ElseStartsOver_ACutConnectionFailsAndResumes_AbortStopsADownload()
     {
-        byte[] file = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
+        byte[] file = Enumerable.Range(0, 286797).Select(i => (byte)(i * 13)).ToArray();
+        int cut = 0;
         var ranges = new List<string>();
         mServer.Routes["/part.bin"] = c =>
         {
@@ -142,37 +143,55 @@ public class HttpTests : EngineTest
             int from = c.Request.Headers["Range"] == null ? 0 : int.Parse(c.Request.Headers["Range"].Substring(6).TrimEnd('-'));
             c.Response.StatusCode = from == 0 ? 200 : 206;
             c.Response.ContentLength64 = file.Length - from;
-            c.Response.OutputStream.Write(file, from, file.Length - from);
+            c.Response.OutputStream.Write(file, from, (cut > 0 ? cut : file.Length) - from);
+            if (cut > 0)
+            {
+                c.Response.Abort();
+            }
         };
+        string url = mServer.Url + "part.bin";
         string tmp = PathUtils.CombinePath(PathUtils.TempPath, "part.bin");
         foreach (string md5 in new[] { "ABC", "other" })
         {
             File.WriteAllBytes(tmp, file.Take(400).ToArray());
             File.WriteAllText(tmp + "DownloadedLen", "400");
-            File.WriteAllText(tmp + "TottleLen", "abc\n1000");
+            File.WriteAllText(tmp + "TottleLen", "abc\n" + file.Length);
             byte[] received = null;
             var progress = new List<long>();
-            DownLoadManager.Singleton.HttpDownLoad(mServer.Url + "part.bin", (u, b) => received = b, u => Assert.Fail(u), (d, t) => progress.Add(d + t * 10000), md5, true);
+            DownLoadManager.Singleton.HttpDownLoad(url, (u, b) => received = b, u => Assert.Fail(u), (d, t) => progress.Add(d * 1000000 + t), md5, true);
             Assert.True(Frames(() => received != null));
             Assert.Equal(file, received);
-            Assert.Equal(1000 + 1000 * 10000, progress.Last());
+            Assert.Equal(file.Length * 1000001L, progress.Last());
         }
         Assert.Equal(new[] { "bytes=400-", null }, ranges);
+
+        cut = 150000;
+        string failed = null;
+        DownLoadManager.Singleton.HttpDownLoad(url, (u, b) => Assert.Fail(u), u => failed = u, null, "abc", true);
+        Assert.True(Frames(() => failed != null));
+        byte[] part = File.ReadAllBytes(tmp);
+        Assert.InRange(part.Length, 65536, 149999);
+        Assert.Equal(file.Take(part.Length), part);
+        cut = 0;
+        byte[] rest = null;
+        DownLoadManager.Singleton.HttpDownLoad(url, (u, b) => rest = b, u => Assert.Fail(u), null, "abc", true);
+        Assert.True(Frames(() => rest != null));
+        Assert.Equal(file, rest);
+        Assert.Equal(new[] { null, "bytes=" + part.Length + "-" }, ranges.Skip(2));
 
         mServer.Routes["/endless.bin"] = c =>
         {
             c.Response.SendChunked = true;
             while (true)
             {
-                c.Response.OutputStream.Write(file, 0, file.Length);
+                c.Response.OutputStream.Write(file, 0, 16384);
                 c.Response.OutputStream.Flush();
                 Thread.Sleep(20);
             }
         };
-        string failed = null;
-        var started = new List<long>();
-        DownLoadManager.Singleton.HttpDownLoad(mServer.Url + "endless.bin", (u, b) => Assert.Fail(u), u => failed = u, (d, t) => started.Add(d), "md5");
-        Assert.True(Frames(() => started.Count > 0));
+        failed = null;
+        DownLoadManager.Singleton.HttpDownLoad(mServer.Url + "endless.bin", (u, b) => Assert.Fail(u), u => failed = u, null, "md5");
+        Assert.True(Frames(() => File.Exists(PathUtils.CombinePath(PathUtils.TempPath, "endless.bin"))));
         Assert.True(DownLoadManager.Singleton.AbortDownLoad(mServer.Url + "endless.bin"));
         Assert.True(Frames(() => failed != null));
         Assert.False(DownLoadManager.Singleton.AbortDownLoad(mServer.Url + "endless.bin"));

@@ -327,7 +327,8 @@ namespace BestHTTP
         }
 
         // Without streaming the whole body becomes Data. With streaming each full fragment is
-        // handed to the callback on the main thread, and the last call has IsStreamingFinished.
+        // handed to the callback on the main thread, and the last call has IsStreamingFinished;
+        // the fragments handed on before an error still reach the callback, an abort drops them.
         private void Read(HttpWebResponse webResponse, HTTPResponse response)
         {
             Stream stream = webResponse.GetResponseStream();
@@ -347,7 +348,7 @@ namespace BestHTTP
                     fragment.SetLength(0);
                     HTTPManager.OnMainThread(() =>
                     {
-                        if (!mFinished && !response.IsStreamingFinished)
+                        if (State != HTTPRequestStates.Aborted && !response.IsStreamingFinished)
                         {
                             mCallback?.Invoke(this, response);
                         }
@@ -355,6 +356,11 @@ namespace BestHTTP
                 }
                 long done = downloaded;
                 HTTPManager.OnMainThread(() => OnProgress?.Invoke(this, done, length));
+            }
+            // A body cut short of its Content-Length is an error, as in BestHTTP.
+            if (length >= 0 && downloaded < length)
+            {
+                throw new IOException("The connection closed after " + downloaded + " of " + length + " bytes.");
             }
             if (fragment.Length > 0)
             {
