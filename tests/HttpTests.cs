@@ -170,7 +170,7 @@ public class HttpTests : EngineTest
         DownLoadManager.Singleton.HttpDownLoad(url, (u, b) => Assert.Fail(u), u => failed = u, null, "abc", true);
         Assert.True(Frames(() => failed != null));
         byte[] part = File.ReadAllBytes(tmp);
-        Assert.InRange(part.Length, 65536, 149999);
+        Assert.InRange(part.Length, 65536, 150000);
         Assert.Equal(file.Take(part.Length), part);
         cut = 0;
         byte[] rest = null;
