@@ -112,7 +112,7 @@ public static class DownloaderManagerLog
             return;
         };
 
-        HTTPRequest req = NetWorkManager.CreateMessage(BestHTTP.HTTPMethods.Post, webSite + "logger-api/collect/fe?message=" + log.ToString(), action, null);
+        HTTPRequest req = NetWorkManager.CreateMessage(BestHTTP.HTTPMethods.Post, webSite + "logger-api/collect/fe?message=" + System.Uri.EscapeDataString(log.ToString()), action, null);
         req.Send();
     }
 }

@@ -43,6 +43,9 @@ public static class LogUtils
 
 	private static CLRRedirectionDelegate mDebugLogExceptionRedirection;
 
+	[ThreadStatic]
+	private static bool mLoggingOutPutFailure;
+
 	public static bool showLogFlag
 	{
 		get;
@@ -250,8 +253,19 @@ public static class LogUtils
 		{
 			// LogException goes through Debug.LogException, which raises logMessageReceived again.
 			// The failure is therefore recorded through this same handler under the Exception
-			// type.
-			LogUtils.LogException(e);
+			// type; if that write fails too, the second failure is dropped.
+			if (!LogUtils.mLoggingOutPutFailure)
+			{
+				LogUtils.mLoggingOutPutFailure = true;
+				try
+				{
+					LogUtils.LogException(e);
+				}
+				finally
+				{
+					LogUtils.mLoggingOutPutFailure = false;
+				}
+			}
 		}
 	}
 	private static long ConvertDateTimeToUTC(DateTime time)
@@ -332,7 +346,7 @@ public static class LogUtils
 		appdomain.RegisterCLRMethodRedirection(method7, LogUtils.mDebugLogErrorRedirection);
 		MethodInfo method8 = typeof(Debug).GetMethod("LogException", new Type[]
 		{
-			typeof(object)
+			typeof(Exception)
 		});
 		if (LogUtils.mDebugLogExceptionRedirection == null)
 		{
@@ -348,15 +362,15 @@ public static class LogUtils
 		{
 			return;
 		}
-		Debug.Log(StringUtils.LinkText(new string[] { "D/[ClientLog]:", DateTime.Now.ToString(), ":", message.ToString() }));
+		Debug.Log(StringUtils.LinkText(new string[] { "D/[ClientLog]:", DateTime.Now.ToString(), ":", message?.ToString() }));
 	}
 	public static void LogError(object message)
 	{
-		Debug.LogError(StringUtils.LinkText(new string[] { "E/[ClientLog]:", DateTime.Now.ToString(), ":", message.ToString() }));
+		Debug.LogError(StringUtils.LinkText(new string[] { "E/[ClientLog]:", DateTime.Now.ToString(), ":", message?.ToString() }));
 	}
 	public static void LogException(object e)
 	{
-		Debug.LogException(new Exception(StringUtils.LinkText(new string[] { "FAULT/[ClientLog]:", DateTime.Now.ToString(), ":", e.ToString() })));
+		Debug.LogException(new Exception(StringUtils.LinkText(new string[] { "FAULT/[ClientLog]:", DateTime.Now.ToString(), ":", e?.ToString() })));
 	}
 	public static void LogWarning(object message)
 	{
@@ -364,7 +378,7 @@ public static class LogUtils
 		{
 			return;
 		}
-		Debug.LogWarning(StringUtils.LinkText(new string[] { "W/[ClientLog]:", DateTime.Now.ToString(), ":", message.ToString() }));
+		Debug.LogWarning(StringUtils.LinkText(new string[] { "W/[ClientLog]:", DateTime.Now.ToString(), ":", message?.ToString() }));
 	}
 	private static unsafe StackObject* Log_Redirection(ILIntepreter __intp, StackObject* __esp, IList<object> __mStack, CLRMethod __method, bool isNewObj)
 	{
@@ -402,7 +416,7 @@ public static class LogUtils
 		__intp.Free(ptr);
 		// This is the script-level call stack, which Unity's own stack trace would not show.
 		string stackTrace = appDomain.DebugService.GetStackTrace(__intp);
-		string text = StringUtils.LinkText(new string[] { message.ToString(), "\n-----------------------------------------------------------\n", stackTrace });
+		string text = StringUtils.LinkText(new string[] { message?.ToString(), "\n-----------------------------------------------------------\n", stackTrace });
 		switch (logType)
 		{
 		case LogType.Log:

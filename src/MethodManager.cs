@@ -163,7 +163,10 @@ public class MethodManager{
 
     void OnHotFixLoaded()
     {
-        AppDomain.DebugService.StartDebugService(56000);
+        if (Debug.isDebugBuild)
+        {
+            AppDomain.DebugService.StartDebugService(56000);
+        }
         LogUtils.Log("Appdomain Loaded!");
     }
 }

@@ -110,7 +110,7 @@ public class SocketClient
             if (hostIpAddress == null)
                 return null;
 
-            return hostIpAddress.AddressList[0];
+            return Array.Find(hostIpAddress.AddressList, address => address.AddressFamily == AddressFamily.InterNetwork);
         }
         catch (Exception e)
         {
@@ -301,6 +301,7 @@ public class SocketClient
                     s2c = new TcpMessage((TcpMessage.MessageId)messageId, ProtoBufSocket.ProtobufSerilizer.DeSerialize<SCCommonMessage>(GetBytesReceive(length)));
                     break;
                 default:
+                    GetBytesReceive(length);
                     LogUtils.LogError("Process Tcp Msg Error! Msg id is " + messageId);
                     break;
             }
@@ -364,7 +365,7 @@ public class SocketClient
 
             mSocket.Blocking = false;
             int count = mSocket.Send(buffer.GetBytes(), 0, SocketFlags.None);
-            connect = !(count == 0);
+            connect = (count == 0);
         }
         catch (SocketException se)
         {

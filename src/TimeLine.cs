@@ -132,9 +132,10 @@ public class TimeLine
     public void Reset()
     {
         // Assigning the base to itself drops the time elapsed so far, so the clock returns to its
-        // base date.
+        // base date, and the end fires again when it is reached.
         this.CurrentDate = m_CurrentDate;
         m_CallbackDate = this.CurrentDate;
+        m_EndCalled = false;
         m_Pause = false;
         this.CallbackFun();
     }

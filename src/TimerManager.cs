@@ -39,8 +39,9 @@ public class TimerManager
     /// </summary>
     public static void Clear()
     {
-        // Drops all timelines without marking them destroyed.
-        Singleton.timeLines.Clear();
+        // Marks every timeline destroyed; they leave the list on the next manager Update, so a
+        // callback may clear while the manager updates them.
+        Singleton.timeLines.ForEach(item => { if (item != null) item.Destroy(); });
     }
     public static void Register(TimeLine timeLine)
     {
@@ -76,14 +77,14 @@ public class TimerManager
             lineId = Tools.GetGuidUI64();
         }
 
-        // If the id already exists, that instance is returned and added again. The new arguments
-        // and callback are not applied to it.
+        // If the id already exists, that instance is returned as it is. The new arguments and
+        // callback are not applied to it.
         var timerLine = GetTimerLine(lineId);
         if (timerLine == null)
         {
             timerLine = new TimeLine(lineId, currentDate, beginDate, duration, useRealTime, useMillisecond, callback);
+            Register(timerLine);
         }
-        Register(timerLine);
         return timerLine;
     }
     /// <summary> 注销一个时间线 </summary>
@@ -102,10 +103,10 @@ public class TimerManager
         {
             return null;
         }
-        // Can return a timeline that is destroyed but not yet removed.
+        // A timeline that is destroyed but not yet removed is not returned.
         return Singleton.timeLines.Find((item) =>
         {
-            return item.LineId == lineId;
+            return item.LineId == lineId && !item.Destroyed;
         });
     }
 

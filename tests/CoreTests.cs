@@ -40,6 +40,13 @@ public class CoreTests : EngineTest
         Assert.Equal(new long[] { 11 }, dates);
         Assert.Equal(0, line.Countdown);
         Assert.Equal(10, line.Clockwise);
+
+        // Reset after the end starts the clock again, and the end fires again.
+        line.Reset();
+        TimerManager.Register(line);
+        dates.Clear();
+        EngineHost.Frame(10.5f);
+        Assert.Equal(new long[] { 10 }, dates);
     }
 
     [Fact]
@@ -68,6 +75,31 @@ public class CoreTests : EngineTest
         TimerManager.Clear();
         EngineHost.Frame(2f);
         Assert.False(fired);
+        // A callback may clear every timer while the manager updates them.
+        TimerManager.Register(1, t => fired = true);
+        TimerManager.Register(1, t => TimerManager.Clear());
+        EngineHost.Frame(2f);
+        Assert.False(fired);
+        Assert.DoesNotContain(Logs, l => l.Key == LogType.Exception);
+    }
+
+    [Fact]
+    public void RegisteringATimelineIdAgainKeepsOneRunningTimeline_OrANewOneOnceUnregistered()
+    {
+        SingleManager.Singleton.Init();
+        int ticks = 0;
+        TimeLine line = TimerManager.Register(7UL, 0L, 0L, 100L, t => ticks++);
+        line.CallbackInterval = 1;
+        Assert.Same(line, TimerManager.Register(7UL, 0L, 0L, 100L, t => ticks++));
+        EngineHost.Frame(5.5f);
+        Assert.Equal(2, ticks);
+
+        TimerManager.UnRegister(7UL);
+        bool ended = false;
+        TimeLine again = TimerManager.Register(7UL, 0L, 0L, 1L, t => ended = true);
+        Assert.NotSame(line, again);
+        EngineHost.Frame(2f);
+        Assert.True(ended);
     }
 
     [Fact]
@@ -136,6 +168,13 @@ public class CoreTests : EngineTest
         LogUtils.LogError("after clear");
         Assert.DoesNotContain("after clear", File.ReadAllText(Path.Combine(dir, "Error.log")));
         Assert.Empty(console);
+
+        // A log folder that cannot be written is reported once.
+        Directory.Delete(dir, true);
+        File.WriteAllText(dir, string.Empty);
+        LogUtils.Init(new DefaultLogAdapter());
+        LogUtils.LogError("unwritable");
+        Assert.Single(Logs, l => l.Key == LogType.Exception);
     }
 
     [Fact]

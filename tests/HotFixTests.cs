@@ -39,6 +39,8 @@ public class HotFixTests : EngineTest
         Assert.IsType<IComparerAdapter<ILTypeInstance>.Adaptor>(domain.Instantiate<IComparer<ILTypeInstance>>("Scripts.Descending"));
         Call(domain, typeof(LogUtils).GetMethod("LogError"), null, "registered");
         Assert.True(Logged(LogType.Error, "registered\n-----"));
+        Call(domain, typeof(Debug).GetMethod("LogWarning", new[] { typeof(object) }), null, new object[] { null });
+        Assert.True(Logged(LogType.Warning, ":\n-----"));
         MethodManager.Singleton.Init("AIStudent", "t");
         Assert.Same(domain, MethodManager.Singleton.AppDomain);
 
@@ -59,6 +61,10 @@ public class HotFixTests : EngineTest
         Assert.Null(MethodManager.Singleton.AppDomain);
         Assert.Equal(string.Empty, MethodManager.Singleton.GetMethodName());
         Assert.True(app == null && dispatcher == null);
+
+        // Release builds open no debugger port.
+        Debug.isDebugBuild = false;
+        Assert.False(LoadScripts().DebugService.IsStarted);
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Client;
@@ -168,7 +169,8 @@ public class NativePluginTests : EngineTest
 
         engine.ChivoxNew("{\"appKey\":\"k\"}");
         string result = null;
-        Assert.Equal(0, engine.ChivoxStart("{\"request\":{\"refText\":\"hello\"}}", r =>
+        // 32 bytes: no padding follows them in memory, so only their terminating zero ends them.
+        Assert.Equal(0, engine.ChivoxStart("{\"request\":{\"refText\":\"hello!\"}}", r =>
         {
             Assert.Equal(mMainThread, Thread.CurrentThread.ManagedThreadId);
             result = r;
@@ -183,7 +185,7 @@ public class NativePluginTests : EngineTest
         Assert.EndsWith("}", result);
         JsonData json = JsonMapper.ToObject(result);
         Assert.Equal(12000 * 2, (int)json["audioBytes"]);
-        Assert.Equal("hello", (string)json["params"]["request"]["refText"]);
+        Assert.Equal("hello!", (string)json["params"]["request"]["refText"]);
         Assert.Equal(0, engine.ChivoxDelete());
     }
 
@@ -210,6 +212,28 @@ public class NativePluginTests : EngineTest
         EngineHost.Frame();
         Assert.Equal(new[] { "{\"text\":\"hi\"}" }, received);
         Assert.True(Logged(LogType.Log, "\"message_conv_type\":2,\"message_elem_array\":[{\"elem_type\":3,\"custom_elem_data\":\"{\\\"text\\\":\\\"hi\\\"}\"}]"));
+    }
+
+    [Fact]
+    public void IMOn64BitWindowsPassesTheHelpersCopyDataOn_OtherMessagesAreNot()
+    {
+        var received = new List<string>();
+        var recv = new IMWin64Recv();
+        recv.SetMsgRecvAction(received.Add);
+        MethodInfo hook = typeof(IMWin64Recv).GetMethod("Hook", BindingFlags.NonPublic | BindingFlags.Instance);
+        // The 64-bit CWPSTRUCT (lParam, wParam, message, hwnd) and COPYDATASTRUCT the window hook gets.
+        IntPtr text = Marshal.StringToHGlobalAnsi("{\"funName\":\"TIMLogin\"}");
+        IntPtr copyData = Marshal.AllocHGlobal(24);
+        Marshal.WriteIntPtr(copyData, 16, text);
+        IntPtr message = Marshal.AllocHGlobal(32);
+        foreach (var sent in new[] { Tuple.Create(74, 0x10010L), Tuple.Create(15, 74L) })
+        {
+            Marshal.WriteIntPtr(message, 0, copyData);
+            Marshal.WriteInt32(message, 16, sent.Item1);
+            Marshal.WriteInt64(message, 24, sent.Item2);
+            hook.Invoke(recv, new object[] { 0, new IntPtr(0x20020), message });
+        }
+        Assert.Equal(new[] { "{\"funName\":\"TIMLogin\"}" }, received);
     }
 
     private class RadarProbe : RadusImage

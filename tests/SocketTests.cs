@@ -113,6 +113,7 @@ public class SocketTests : EngineTest
         var frames = new MemoryStream();
         WriteFrame(frames, Magic, TcpMessage.MessageId.PUSH, new SCPushMessage { type = 1, data = "a" });
         WriteFrame(frames, Magic, TcpMessage.MessageId.SCCOMMONMESSAGE, new SCCommonMessage { code = 2, msg = "b" });
+        WriteFrame(frames, Magic, TcpMessage.MessageId.HEART_BEAT, new SCPushMessage { type = 9, data = "skipped" });
         WriteFrame(frames, Magic, TcpMessage.MessageId.PUSH, new SCPushMessage { type = 3, data = "c" });
         frames.WriteTo(server);
 

@@ -19,23 +19,6 @@ struct aiengine {
 
 static unsigned long record_count;
 
-/* The parameters come as JSON without a terminating zero: they end at the brace closing the first. */
-static size_t json_length(const char *s)
-{
-    size_t i = 0;
-    int depth = 0, in_string = 0;
-    for (; s[i]; i++) {
-        char c = s[i];
-        if (in_string) {
-            if (c == '\\' && s[i + 1]) i++;
-            else if (c == '"') in_string = 0;
-        } else if (c == '"') in_string = 1;
-        else if (c == '{' || c == '[') depth++;
-        else if ((c == '}' || c == ']') && --depth == 0) return i + 1;
-    }
-    return i;
-}
-
 void *aiengine_new(const char *cfg)
 {
     (void)cfg;
@@ -53,11 +36,8 @@ int aiengine_delete(struct aiengine *engine)
 int aiengine_start(struct aiengine *engine, const char *param, char id[64], aiengine_callback callback, const void *usrdata)
 {
     if (!engine || !param || !callback) return -1;
-    size_t len = json_length(param);
     free(engine->param);
-    engine->param = malloc(len + 1);
-    memcpy(engine->param, param, len);
-    engine->param[len] = 0;
+    engine->param = strdup(param);
     snprintf(engine->id, sizeof engine->id, "%08lx%08lx", (unsigned long)getpid(), ++record_count);
     if (id) strcpy(id, engine->id);
     engine->callback = callback;

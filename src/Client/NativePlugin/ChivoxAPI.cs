@@ -215,7 +215,8 @@ namespace Client.NativePlugin
                 return -1;
             }
 
-            var data = Encoding.UTF8.GetBytes(jsonParam);
+            // The engine reads the parameters as a C string, so they end with a zero.
+            var data = Encoding.UTF8.GetBytes(jsonParam + "\0");
             byte[] id = new byte[64];
             byte[] message = new byte[4096];
 

@@ -53,9 +53,8 @@ namespace Client.NativePlugin
             // have no effect in between.
             if (bInit)
                 return;
-            imsdk.TimInit(appId, sdkConfig);
-            // Set even when the backend reports failure, because the returned result is discarded.
-            bInit = true;
+            // Set only when the backend reports success, so a failed TimInit can be retried.
+            bInit = imsdk.TimInit(appId, sdkConfig) == TIMResult.TIM_SUCC;
         }
 
         public void TimUnInit()

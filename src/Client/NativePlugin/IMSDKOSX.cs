@@ -117,9 +117,9 @@ namespace Client.NativePlugin
             {
                 LogUtils.LogError(string.Format("TimLogin Failed Code is {0}", resSdk));
             }
-            // Always reports success, even when TIMLogin fails synchronously; callers learn the
-            // outcome only from the completion callback.
-            return TIMResult.TIM_SUCC;
+            // A synchronous failure is returned; otherwise the outcome comes to the completion
+            // callback.
+            return resSdk;
         }
 
         public override TIMResult TimLogout()

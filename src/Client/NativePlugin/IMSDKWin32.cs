@@ -52,7 +52,8 @@ namespace Client.NativePlugin
         }
 
         /// <summary>
-        /// The completion action is ignored here; this backend never signals login completion.
+        /// The wrapper logs in synchronously; on success the completion action runs on the main
+        /// thread.
         /// </summary>
         public override TIMResult TimLogin(string userId, string userSig, Action action)
         {
@@ -61,8 +62,11 @@ namespace Client.NativePlugin
             {
                 LogUtils.LogError(string.Format("TimLogin Failed Code is {0}", resSdk));
             }
-            // Always reports success, so a failed call is visible only in the log.
-            return TIMResult.TIM_SUCC;
+            else if (action != null)
+            {
+                Loom.QueueOnMainThread(action);
+            }
+            return resSdk;
         }
 
         public override TIMResult TimLogout()

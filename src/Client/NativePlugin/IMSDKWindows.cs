@@ -34,9 +34,11 @@ namespace Client.NativePlugin
             {
                 try
                 {
-                    if (!p.HasExited)
+                    // The name is checked first: reading the exit state of a protected system
+                    // process is refused.
+                    if (p.ProcessName == processName)
                     {
-                        if (p.ProcessName == processName)
+                        if (!p.HasExited)
                         {
                             p.Kill();
                         }
@@ -45,6 +47,10 @@ namespace Client.NativePlugin
                 catch(InvalidOperationException e)
                 {
                     LogUtils.LogException(e);
+                }
+                finally
+                {
+                    p.Dispose();
                 }
 
             }
@@ -63,11 +69,13 @@ namespace Client.NativePlugin
         public override TIMResult TimInit(int appId,string sdkConfig)
         {
             mRecv.Init();
-            // No window means the helper is not running; it is restarted, and the command is
-            // delayed 1.5 seconds so its window can appear first.
+            // No window means the helper is not running or has not made its window yet; it is
+            // started only if not running, and the command is delayed 1.5 seconds so its window
+            // can appear first.
             if(IMWin64Sender.FindWindow(null, "ImsdkClientForm").ToInt32() <= 0)
             {
-                RunProcess();
+                if (Process.GetProcessesByName("ImsdkClientForm").Length == 0)
+                    RunProcess();
                 LeanTween.delayedCall(1.5f, () =>
                 {
                     JsonData json = new JsonData();

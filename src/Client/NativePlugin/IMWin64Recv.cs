@@ -12,7 +12,7 @@ namespace Client.NativePlugin
         private int idHook;
         private bool isHook = false;
 
-        public delegate int HookProc(int nCode, int wParam, int lParam);
+        public delegate int HookProc(int nCode, IntPtr wParam, IntPtr lParam);
         private GCHandle gc;
         private const int WH_CALLWNDPROC = 4;
         private Action<string> mRecvAction;
@@ -22,7 +22,7 @@ namespace Client.NativePlugin
         [DllImport("user32.dll")]
         public extern static bool UnhookWindowsHookEx(int idHook);
         [DllImport("user32.dll")]
-        public extern static int CallNextHookEx(int idHook, int nCode, int wParam, int lParam);
+        public extern static int CallNextHookEx(int idHook, int nCode, IntPtr wParam, IntPtr lParam);
         [DllImport("user32")]
         public static extern int GetWindowThreadProcessId(IntPtr hwnd, out int ID);
 
@@ -32,8 +32,8 @@ namespace Client.NativePlugin
         }
         public struct CWPSTRUCT
         {
-            public int lparam;
-            public int wparam;
+            public IntPtr lparam;
+            public IntPtr wparam;
             public uint message;
             public IntPtr hwnd;
         };
@@ -89,18 +89,18 @@ namespace Client.NativePlugin
 
             isHook = false;
         }
-        private int Hook(int nCode, int wParam, int lParam)
+        private int Hook(int nCode, IntPtr wParam, IntPtr lParam)
         {
             try
             {
-                IntPtr ptr = new IntPtr(lParam);
+                IntPtr ptr = lParam;
                 CWPSTRUCT _msg = (CWPSTRUCT)Marshal.PtrToStructure(ptr, typeof(CWPSTRUCT));
                 IntPtr targethwnd = _msg.hwnd;
-                int msg_Handle = (int)targethwnd;
+                int msg_Handle = (int)_msg.message;
                 // 74 is the value of WM_COPYDATA as defined in IMWin64Sender.
                 if (msg_Handle == 74)
                 {
-                    COPYDATASTRUCT recvdata = (COPYDATASTRUCT)Marshal.PtrToStructure((IntPtr)_msg.lparam, typeof(COPYDATASTRUCT));
+                    COPYDATASTRUCT recvdata = (COPYDATASTRUCT)Marshal.PtrToStructure(_msg.lparam, typeof(COPYDATASTRUCT));
                         if (mRecvAction != null)
                         {
                             mRecvAction(recvdata.lpData);

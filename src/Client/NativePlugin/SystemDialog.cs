@@ -121,6 +121,7 @@ namespace Client.NativePlugin
 				return;
 			}
 			
+			MessageParams msgParam = mMsgParam;
 			// A code outside 0 to 5 matches no case, and the params are still cleared.
 			CallBackType cbType = (CallBackType)StringUtils.StringToInt(code);
 			switch (cbType)
@@ -156,8 +157,12 @@ namespace Client.NativePlugin
 					break;
 				}
 			}
-			// Cleared so that a repeated callback code fires nothing.
-			mMsgParam = null;
+			// Cleared so that a repeated callback code fires nothing, unless a callback has shown
+			// another dialog.
+			if (mMsgParam == msgParam)
+			{
+				mMsgParam = null;
+			}
 		}
 	}
 }
