@@ -95,7 +95,6 @@ namespace Client.NativePlugin
             {
                 IntPtr ptr = lParam;
                 CWPSTRUCT _msg = (CWPSTRUCT)Marshal.PtrToStructure(ptr, typeof(CWPSTRUCT));
-                IntPtr targethwnd = _msg.hwnd;
                 int msg_Handle = (int)_msg.message;
                 // 74 is the value of WM_COPYDATA as defined in IMWin64Sender.
                 if (msg_Handle == 74)
